@@ -1,0 +1,9 @@
+using VDS.RDF.Storage;
+
+namespace Tracks.Web.TripleStore.Lib.StorageHelpers
+{
+    public interface IStorageFactory
+    {
+        IUpdateableStorage CreateConnector();
+    }
+}
