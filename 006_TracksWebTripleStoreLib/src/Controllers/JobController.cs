@@ -32,7 +32,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
                 return NotFound(jobData.RepositoryUri);
             }
 
-            storageConnector.UpdateGraph(null, JobHelper.JobToGraph(jobData).Triples, null);
+            storageConnector.UpdateGraph((IRefNode)null, JobHelper.JobToGraph(jobData).Triples, null);
 
             return Ok();
         }

@@ -26,7 +26,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
                 return BadRequest();
             }
 
-            storageConnector.UpdateGraph(null, RepositoryHelper.RepositoryToGraph(repositoryData).Triples, null);
+            storageConnector.UpdateGraph((IRefNode)null, RepositoryHelper.RepositoryToGraph(repositoryData).Triples, null);
             
             return Ok();
         }

@@ -29,7 +29,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
                 return BadRequest();
             }
 
-            storageConnector.UpdateGraph(null, TripleHelper.TripleToGraph(triple).Triples, null);
+            storageConnector.UpdateGraph((IRefNode)null, TripleHelper.TripleToGraph(triple).Triples, null);
 
             return Ok();
         }
