@@ -486,10 +486,10 @@ namespace Tracks.Web.Controllers
             {
                 Project project = balancerDbContext.Project.First(p => p.ProjectId == projectId);
 
+                new RdfGraphController(storageFactory, balancerDbContext).DeleteProjectFromJena(project);
+
                 balancerDbContext.Remove(project);
                 balancerDbContext.SaveChanges();
-
-                new RdfGraphController(storageFactory, balancerDbContext).DeleteProjectFromJena(project);
                
                 HttpContext.Session.Set("Message", System.Text.Encoding.ASCII.GetBytes("Projet was deleted"));
             }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
@@ -47,14 +48,28 @@ namespace Tracks.Web
                 .AddNewtonsoftJson();
         }
 
-        public void Configure(IApplicationBuilder app)
+        public void Configure(IApplicationBuilder app, BalancerDbContext balancerDbContext)
         {
+            balancerDbContext.Database.Migrate();
+            AddProjectState(balancerDbContext, 1, "New");
+            AddProjectState(balancerDbContext, 2, "Running");
+            AddProjectState(balancerDbContext, 4, "Closed");
+            balancerDbContext.SaveChanges();
+
             app.UseRouting();
             app.UseSession();
             app.UseEndpoints(endpoints =>
             {
                 endpoints.MapControllerRoute("default", "{controller=Project}/{action=ManageProjects}/{id?}");
             });
+        }
+
+        private static void AddProjectState(BalancerDbContext balancerDbContext, int projectStateId, string name)
+        {
+            if (!balancerDbContext.ProjectState.Any(s => s.ProjectStateId == projectStateId))
+            {
+                balancerDbContext.ProjectState.Add(new ProjectState { ProjectStateId = projectStateId, Name = name });
+            }
         }
     }
 }

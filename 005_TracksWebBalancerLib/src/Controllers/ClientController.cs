@@ -95,7 +95,7 @@ namespace Tracks.Web.Balancer.Lib.Controllers
                         return 0;
                     }
 
-                    return balancerDbContext.Client.Last(c => c.ClientId == client.ClientId).ClientId;
+                    return balancerDbContext.Client.Single(c => c.ClientId == client.ClientId).ClientId;
                 }
 
                 return -1;

@@ -18,7 +18,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
             this.storageFactoy = storageFactoy;
         }
 
-        [HttpPost]
+        [HttpPost("CreateJob")]
         public IActionResult CreateJob(JobBaseData jobData)
         {
             var storageConnector = storageFactoy.CreateConnector();
@@ -37,7 +37,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
             return Ok();
         }
 
-        [HttpPost]
+        [HttpPost("SaveStepResults")]
         public IActionResult SaveStepResults(string jobUri, [FromBody]string stepResults)
         {
             var storageConnector = storageFactoy.CreateConnector();
