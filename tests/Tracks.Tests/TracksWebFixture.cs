@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using Microsoft.AspNetCore.Hosting;
@@ -11,6 +13,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Tracks.Web.Balancer.Lib.Models;
 using Tracks.Web.Balancer.Lib.Strategies;
+using Tracks.Web.TripleStore.Lib.StorageHelpers;
+using VDS.RDF;
 using Xunit;
 
 namespace Tracks.Tests
@@ -64,10 +68,10 @@ namespace Tracks.Tests
         }
 
         /// <summary>
-        /// A project in the given state with one repository, its config value and the day
-        /// strategy's job executions for one day.
+        /// A project in the given state with one repository, its config value and, if asked, the
+        /// day strategy's job executions for one day.
         /// </summary>
-        public Repository AddRepository(int projectStateId, int maxIntervalSize = 50)
+        public Repository AddRepository(int projectStateId, bool withJobExecutions = true)
         {
             RepositoryVersion version = AddRepositoryVersion();
             return Db(db =>
@@ -75,7 +79,7 @@ namespace Tracks.Tests
                 var repository = new Repository
                 {
                     Name = "repo" + version.RepositoryTypeId,
-                    MaxIntervalSize = maxIntervalSize,
+                    MaxIntervalSize = 50,
                     IntervalStep = 10,
                     RepositoryVersion = db.RepositoryVersion.Single(v => v.RepositoryVersionId == version.RepositoryVersionId),
                     Project = new Project { Name = "project" + version.RepositoryTypeId, ProjectStateId = projectStateId }
@@ -83,10 +87,34 @@ namespace Tracks.Tests
                 db.Add(repository);
                 db.SaveChanges();
                 db.Add(new ConfigValue { ConfigItemId = db.ConfigItem.Single(c => c.RepositoryVersionId == version.RepositoryVersionId).ConfigItemId, RepositoryId = repository.RepositoryId, Value = "main" });
-                db.AddRange(new JobExeStrategyByDay().CreateJobExeForDay(repository, new DateTime(2020, 1, 1)));
+                if (withJobExecutions)
+                {
+                    db.AddRange(new JobExeStrategyByDay().CreateJobExeForDay(repository, new DateTime(2020, 1, 1)));
+                }
                 db.SaveChanges();
                 return repository;
             });
+        }
+
+        public static string GraphUri(Repository repository)
+        {
+            return "http://localhost:3030/Tracks/data/" + repository.Project.Name + "_" + repository.Name;
+        }
+
+        public IGraph Graph(string graphUri)
+        {
+            IGraph graph = new Graph();
+            Services.GetRequiredService<IStorageFactory>().CreateConnector().LoadGraph(graph, graphUri);
+            return graph;
+        }
+
+        /// <summary>
+        /// Posts a step graph in the shape PostGraphFromDeamon reads: one triple per predicate.
+        /// </summary>
+        public HttpStatusCode PostGraphFromDeamon(int jobExecutionId, params string[] predicates)
+        {
+            var triples = predicates.Select(p => new { s = new { uri = "http://example.org/commit/1" }, p = new { value = p }, o = new { value = "Alice" } });
+            return PostJson("/api/triplestore/rdf/PostGraphFromDeamon?jobExecutionsId=" + jobExecutionId, new Dictionary<string, object> { ["triples"] = new Dictionary<string, object> { ["$values"] = triples } }).StatusCode;
         }
 
         public HttpResponseMessage PostJson(string path, object body)

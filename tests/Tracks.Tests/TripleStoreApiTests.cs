@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using Microsoft.Extensions.DependencyInjection;
 using Tracks.Web.Balancer.Lib.Models;
-using Tracks.Web.TripleStore.Lib.StorageHelpers;
 using VDS.RDF;
 using Xunit;
 
@@ -30,13 +28,6 @@ namespace Tracks.Tests
             }
         }
 
-        private IGraph Graph(string graphUri)
-        {
-            IGraph graph = new Graph();
-            web.Services.GetRequiredService<IStorageFactory>().CreateConnector().LoadGraph(graph, graphUri);
-            return graph;
-        }
-
         private HttpStatusCode CreateRepository(string repositoryUri)
         {
             return PostForm("/api/triplestore/repository", ("RepositoryUri", repositoryUri), ("RepositoryTypeUri", "http://example.org/type/git"), ("Name", "repository"));
@@ -60,7 +51,7 @@ namespace Tracks.Tests
             Assert.Equal(HttpStatusCode.NotFound, web.PostJson("/api/triplestore/job/SaveStepResults?jobUri=http://example.org/job/0", "<http://example.org/a> <http://example.org/b> \"c\" .").StatusCode);
             Assert.Equal(HttpStatusCode.OK, web.PostJson("/api/triplestore/job/SaveStepResults?jobUri=http://example.org/job/2", "<http://example.org/a> <http://example.org/b> \"c\" .").StatusCode);
 
-            Assert.Equal("c", ((ILiteralNode)Graph("http://example.org/job/2").Triples.Single().Object).Value);
+            Assert.Equal("c", ((ILiteralNode)web.Graph("http://example.org/job/2").Triples.Single().Object).Value);
         }
 
         [Fact]
@@ -68,13 +59,7 @@ namespace Tracks.Tests
         {
             Assert.Equal(HttpStatusCode.OK, PostForm("/api/triplestore/triple", ("TripleUri", "http://example.org/triple/1"), ("JobUri", "http://example.org/job/1"), ("ObjectValues[0]", "Alice"), ("PredicateValues[0]", "git:author")));
 
-            Assert.Contains(Graph(null).Triples, t => t.Predicate.ToString() == Git + "author" && ((ILiteralNode)t.Object).Value == "Alice");
-        }
-
-        private HttpStatusCode PostGraphFromDeamon(int jobExecutionId, params string[] predicates)
-        {
-            var triples = predicates.Select(p => new { s = new { uri = "http://example.org/commit/1" }, p = new { value = p }, o = new { value = "Alice" } });
-            return web.PostJson("/api/triplestore/rdf/PostGraphFromDeamon?jobExecutionsId=" + jobExecutionId, new Dictionary<string, object> { ["triples"] = new Dictionary<string, object> { ["$values"] = triples } }).StatusCode;
+            Assert.Contains(web.Graph(null).Triples, t => t.Predicate.ToString() == Git + "author" && ((ILiteralNode)t.Object).Value == "Alice");
         }
 
         [Fact]
@@ -83,9 +68,9 @@ namespace Tracks.Tests
             Repository repository = web.AddRepository(2);
             int jobExecutionId = web.Db(db => db.JobExecution.First(j => j.RepositoryId == repository.RepositoryId).JobExecutionId);
 
-            Assert.Equal(HttpStatusCode.OK, PostGraphFromDeamon(jobExecutionId, "git:author", "stack:undescribed"));
+            Assert.Equal(HttpStatusCode.OK, web.PostGraphFromDeamon(jobExecutionId, "git:author", "stack:undescribed"));
 
-            IGraph graph = Graph("http://localhost:3030/Tracks/data/" + repository.Project.Name + "_" + repository.Name);
+            IGraph graph = web.Graph(TracksWebFixture.GraphUri(repository));
             Assert.Contains(graph.Triples, t => t.Predicate.ToString() == Git + "author");
             Assert.DoesNotContain(graph.Triples, t => t.Predicate.ToString().EndsWith("#undescribed"));
         }
@@ -96,8 +81,8 @@ namespace Tracks.Tests
             Repository closed = web.AddRepository(4);
             int jobExecutionId = web.Db(db => db.JobExecution.First(j => j.RepositoryId == closed.RepositoryId).JobExecutionId);
 
-            Assert.Equal(HttpStatusCode.BadRequest, PostGraphFromDeamon(999999, "git:author"));
-            Assert.Equal(HttpStatusCode.BadRequest, PostGraphFromDeamon(jobExecutionId, "git:author"));
+            Assert.Equal(HttpStatusCode.BadRequest, web.PostGraphFromDeamon(999999, "git:author"));
+            Assert.Equal(HttpStatusCode.BadRequest, web.PostGraphFromDeamon(jobExecutionId, "git:author"));
         }
     }
 }
