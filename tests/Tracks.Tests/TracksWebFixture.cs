@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -36,8 +38,14 @@ namespace Tracks.Tests
 
         public string BaseUrl { get; }
 
+        /// <summary>
+        /// How many requests reached api/triplestore/rdf/PostGraphFromDeamon.
+        /// </summary>
+        public int GraphPosts;
+
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
+            builder.ConfigureServices(services => services.AddSingleton<IStartupFilter>(new GraphPostCounter(this)));
             builder.UseContentRoot(Root);
             builder.UseSetting("ConnectionStrings:DefaultConnection", "Data Source=" + Path.Combine(Root, "Tracks.db"));
         }
@@ -135,6 +143,30 @@ namespace Tracks.Tests
             await base.DisposeAsync();
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             Directory.Delete(Root, true);
+        }
+    }
+
+    internal class GraphPostCounter : IStartupFilter
+    {
+        private readonly TracksWebFixture web;
+
+        public GraphPostCounter(TracksWebFixture web)
+        {
+            this.web = web;
+        }
+
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next)
+        {
+            return app =>
+            {
+                app.Use((context, nextMiddleware) =>
+                {
+                    if (context.Request.Path.StartsWithSegments("/api/triplestore/rdf/PostGraphFromDeamon"))
+                        Interlocked.Increment(ref web.GraphPosts);
+                    return nextMiddleware();
+                });
+                next(app);
+            };
         }
     }
 

@@ -163,7 +163,7 @@ namespace TRACKS.JobExecutable
     /// Walks the interval in Step-sized pieces; example From=0, To=25, Step=10 gives [0,10),
     /// [10,20), [20,25).
     /// </summary>
-    private async void Execute()
+    private async Task Execute()
     {
       var stepFrom = interval.From;
       do
@@ -220,14 +220,16 @@ namespace TRACKS.JobExecutable
                 {
                     StringWriter stringWriter_graph = new StringWriter();
 
-                    // TypeNameHandling.All writes .NET type names into the JSON so the receiver
-                    // can rebuild the concrete graph types.
+                    // TypeNameHandling.All writes .NET type names into the JSON and each list as
+                    // "$values": the receiver reads "triples" -> "$values" -> s, p and o, a URI
+                    // node as "uri" and a literal node as "value".
                     var jsonSerializer = new JsonSerializer()
                     {
                         TypeNameHandling = TypeNameHandling.All
                     };
 
-                    jsonSerializer.Serialize(new JsonTextWriter(stringWriter_graph), graph);
+                    var triples = graph.Triples.Select(t => new { s = SendNode(t.Subject), p = SendNode(t.Predicate), o = SendNode(t.Object) }).ToList();
+                    jsonSerializer.Serialize(new JsonTextWriter(stringWriter_graph), new { triples });
 
                     var stringContent_graph = new StringContent(stringWriter_graph.ToString(), Encoding.UTF8, "application/json");
                     HttpResponseMessage response = await client.PostAsync(requestUri, stringContent_graph);
@@ -242,6 +244,13 @@ namespace TRACKS.JobExecutable
             {
                 Console.WriteLine(e.Message);
             }
+        }
+
+        private static object SendNode(INode node)
+        {
+            if (node is ILiteralNode literal)
+                return new { value = literal.Value };
+            return new { uri = ((IUriNode)node).Uri.AbsoluteUri };
         }
   }
 }
