@@ -104,12 +104,7 @@ namespace Tracks.Tests
         public void DownloadReturnsTheJobExecutableZipNamedByItsVersion()
         {
             RepositoryVersion version = web.AddRepositoryVersion();
-            string folder = version.JobExecutable.JobExecutablePath;
-            Directory.CreateDirectory(folder);
-            using (ZipArchive zip = ZipFile.Open(Path.Combine(folder, version.JobExecutable.JobExecutableVersion + ".zip"), ZipArchiveMode.Create))
-            {
-                zip.CreateEntry("Job.dll");
-            }
+            web.AddPackage(version);
 
             using (var client = new HttpClient())
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -73,6 +74,21 @@ namespace Tracks.Tests
             };
             var configItem = new ConfigItem { Name = "branch", DefaultValue = "master", ConfigItemType = new ConfigItemType { DataType = "System.String" }, RepositoryVersion = version };
             return Db(db => { db.Add(configItem); db.SaveChanges(); return version; });
+        }
+
+        /// <summary>
+        /// The version's job executable package, holding Job.dll, where the balancer's download
+        /// finds it.
+        /// </summary>
+        public string AddPackage(RepositoryVersion version)
+        {
+            Directory.CreateDirectory(version.JobExecutable.JobExecutablePath);
+            string package = Path.Combine(version.JobExecutable.JobExecutablePath, version.JobExecutable.JobExecutableVersion + ".zip");
+            using (ZipArchive zip = ZipFile.Open(package, ZipArchiveMode.Create))
+            {
+                zip.CreateEntry("Job.dll");
+            }
+            return package;
         }
 
         /// <summary>
