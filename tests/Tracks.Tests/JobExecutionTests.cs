@@ -96,7 +96,7 @@ namespace Tracks.Tests
         private (Repository, int) StartedJobExecution()
         {
             Repository repository = web.AddRepository(2);
-            return (repository, web.Db(db => db.JobExecution.First(j => j.RepositoryId == repository.RepositoryId).JobExecutionId));
+            return (repository, web.FirstJobExecutionId(repository));
         }
 
         [Fact]

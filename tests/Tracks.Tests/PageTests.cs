@@ -91,7 +91,7 @@ namespace Tracks.Tests
         {
             Repository plain = web.AddRepository(1);
             Repository withGraph = web.AddRepository(2);
-            Assert.Equal(HttpStatusCode.OK, web.PostGraphFromDeamon(web.Db(db => db.JobExecution.First(j => j.RepositoryId == withGraph.RepositoryId).JobExecutionId), "git:author"));
+            Assert.Equal(HttpStatusCode.OK, web.PostGraphFromDeamon(web.FirstJobExecutionId(withGraph), "git:author"));
             Assert.NotEqual(0, web.Graph(TracksWebFixture.GraphUri(withGraph)).Triples.Count);
 
             Assert.Contains("Projet was deleted", Get("/Project/FormRemoveProject?projectId=" + plain.ProjectId));
@@ -163,7 +163,7 @@ namespace Tracks.Tests
         {
             Repository plain = web.AddRepository(2);
             Repository withGraph = web.AddRepository(2);
-            web.PostGraphFromDeamon(web.Db(db => db.JobExecution.First(j => j.RepositoryId == withGraph.RepositoryId).JobExecutionId), "git:author");
+            web.PostGraphFromDeamon(web.FirstJobExecutionId(withGraph), "git:author");
 
             Assert.Contains("Repository was deleted. Project was closed.", Get("/Project/FormRemoveRepository?repositoryId=" + plain.RepositoryId));
             Assert.Contains("Repository was deleted. Project was closed.", Get("/Project/FormRemoveRepositoryWithJenna?repositoryId=" + withGraph.RepositoryId));
@@ -223,7 +223,7 @@ namespace Tracks.Tests
         public void ManageJobExecutionsFiltersAndTheOtherListsShowJobExecutions()
         {
             Repository repository = web.AddRepository(2);
-            int firstId = web.Db(db => db.JobExecution.First(j => j.RepositoryId == repository.RepositoryId).JobExecutionId);
+            int firstId = web.FirstJobExecutionId(repository);
 
             string page = Get("/JobExecution/ManageJobExecutions?project=" + repository.Project.Name + "&repository=" + repository.Name + "&entries=1");
 

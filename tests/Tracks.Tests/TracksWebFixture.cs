@@ -141,6 +141,11 @@ namespace Tracks.Tests
             return PostJson("/api/triplestore/rdf/PostGraphFromDeamon?jobExecutionsId=" + jobExecutionId, new Dictionary<string, object> { ["triples"] = new Dictionary<string, object> { ["$values"] = triples } }).StatusCode;
         }
 
+        public int FirstJobExecutionId(Repository repository)
+        {
+            return Db(db => db.JobExecution.First(j => j.RepositoryId == repository.RepositoryId).JobExecutionId);
+        }
+
         public HttpResponseMessage PostJson(string path, object body)
         {
             using (var client = new HttpClient())

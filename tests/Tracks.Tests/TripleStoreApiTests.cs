@@ -66,7 +66,7 @@ namespace Tracks.Tests
         public void PostGraphFromDeamonStoresTheDescribedPredicatesInTheRepositoryGraph()
         {
             Repository repository = web.AddRepository(2);
-            int jobExecutionId = web.Db(db => db.JobExecution.First(j => j.RepositoryId == repository.RepositoryId).JobExecutionId);
+            int jobExecutionId = web.FirstJobExecutionId(repository);
 
             Assert.Equal(HttpStatusCode.OK, web.PostGraphFromDeamon(jobExecutionId, "git:author", "stack:undescribed"));
 
@@ -79,7 +79,7 @@ namespace Tracks.Tests
         public void PostGraphFromDeamonRefusesAnUnknownJobExecutionAndAClosedProject()
         {
             Repository closed = web.AddRepository(4);
-            int jobExecutionId = web.Db(db => db.JobExecution.First(j => j.RepositoryId == closed.RepositoryId).JobExecutionId);
+            int jobExecutionId = web.FirstJobExecutionId(closed);
 
             Assert.Equal(HttpStatusCode.BadRequest, web.PostGraphFromDeamon(999999, "git:author"));
             Assert.Equal(HttpStatusCode.BadRequest, web.PostGraphFromDeamon(jobExecutionId, "git:author"));
