@@ -28,7 +28,7 @@ namespace Tracks.Tests
             string versionFile = version.JobExecutable.JobExecutableVersion + ".vers";
             string unpacked = Path.Combine(new DirectoryInfo(Directory.GetCurrentDirectory()).Parent.Parent.FullName, "JobExecutables\\", version.RepositoryType.Name);
 
-            var first = new GetActualDll(version.RepositoryType.Name, versionFile, web.BaseUrl.TrimEnd('/'));
+            var first = new GetActualDll(version.RepositoryType.Name, versionFile, web.BaseUrl);
 
             Assert.True(first.done);
             Assert.True(File.Exists(Path.Combine(unpacked, "Job.dll")));
@@ -36,7 +36,7 @@ namespace Tracks.Tests
             Assert.False(File.Exists(unpacked + ".zip"));
 
             File.Delete(package);
-            var second = new GetActualDll(version.RepositoryType.Name, versionFile, web.BaseUrl.TrimEnd('/'));
+            var second = new GetActualDll(version.RepositoryType.Name, versionFile, web.BaseUrl);
 
             Assert.True(second.done);
             Assert.Equal(Path.Combine(unpacked, "Job.dll"), second.actualDllFile);
@@ -45,7 +45,7 @@ namespace Tracks.Tests
         [Fact]
         public void AnUnknownRepositoryTypeLeavesDoneFalse()
         {
-            var getActualDll = new GetActualDll("unknown" + Guid.NewGuid().ToString("N"), "v1.vers", web.BaseUrl.TrimEnd('/'));
+            var getActualDll = new GetActualDll("unknown" + Guid.NewGuid().ToString("N"), "v1.vers", web.BaseUrl);
 
             Assert.False(getActualDll.done);
             Assert.Null(getActualDll.actualDllFile);

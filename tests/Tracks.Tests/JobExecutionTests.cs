@@ -68,7 +68,7 @@ namespace Tracks.Tests
         public JobExecutionTests(TracksWebFixture web)
         {
             this.web = web;
-            executable = new TestJobExecutable { ServerUrl = web.BaseUrl.TrimEnd('/') };
+            executable = new TestJobExecutable { ServerUrl = web.BaseUrl };
         }
 
         private IJobExecution Build(int jobExecutionId, long from, long to, int step)
