@@ -56,6 +56,10 @@ namespace Tracks.Tests
         }
 
         public bool StopRequested => stopExecution;
+
+        public Action BeforeStopHook;
+
+        protected override void BeforeStop() => BeforeStopHook?.Invoke();
     }
 
     [Collection("TracksWeb")]
@@ -160,6 +164,31 @@ namespace Tracks.Tests
             Assert.False(jobExecution.IsRunning);
             Assert.Equal(new[] { "Step processed 0.25", "Step processed 0.5", "Stopped 0" }, Run());
             Assert.Equal(new[] { "start", "stop" }, executable.Calls);
+        }
+
+        [Fact]
+        public void StopWhileTheLastStepEndsWaitsForTheRunAndCallsOnStop()
+        {
+            var inStep = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            executable.Step = (from, to) => { inStep.Set(); release.Wait(TimeSpan.FromSeconds(30)); return new Graph(); };
+            var jobExecution = (TestJobExecution)Build(1, 0, 10, 10);
+            jobExecution.BeforeStopHook = () => { release.Set(); SpinWait.SpinUntil(() => !jobExecution.IsRunning, TimeSpan.FromSeconds(30)); };
+
+            jobExecution.Start();
+            Assert.True(inStep.Wait(TimeSpan.FromSeconds(30)));
+            jobExecution.Stop();
+
+            Assert.Equal(new[] { "start", "stop" }, executable.Calls);
+        }
+
+        [Fact]
+        public void AStepGraphThatTracksWebRefusesEndsTheRunAsStopped()
+        {
+            Build(web.FirstJobExecutionId(web.AddRepository(4)), 0, 20, 10).Start();
+
+            Assert.Contains("400", Run().Single());
+            Assert.Equal(new[] { "Stopped 0" }, Run());
         }
 
         [Fact]

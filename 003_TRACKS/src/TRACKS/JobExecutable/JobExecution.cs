@@ -129,14 +129,16 @@ namespace TRACKS.JobExecutable
     {
       lock (executionLock)
       {
-        if (IsRunning)
+        // Read once: the loop clears the field without the lock when it ends.
+        Task running = executionTask;
+        if (running != null)
         {
           BeforeStop();
           // The loop checks this only after a step completes, so a running step is never cut
           // short.
           stopExecution = true;
 
-          executionTask.Wait();
+          running.Wait();
           OnStop(this);
         }
       }
@@ -180,9 +182,10 @@ namespace TRACKS.JobExecutable
         }
         catch (Exception e)
         {
-                    // An exception ends the whole run; progress is reported at the start of the
-                    // failed step.
+                    // An exception ends the whole run as stopped; progress is reported at the
+                    // start of the failed step.
                     ReportToClient(new ReportEventArgs() { Status = e.Message, Percentage = Interval.GetPecentage(stepFrom) });
+                    stopExecution = true;
           break;
         }
 
@@ -238,11 +241,13 @@ namespace TRACKS.JobExecutable
                     {
                         Console.WriteLine("DEBUG: Response from Tracks.Web: " + response.StatusCode);
                     }
+                    response.EnsureSuccessStatusCode();
                 }
             }
             catch (HttpRequestException e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
 
