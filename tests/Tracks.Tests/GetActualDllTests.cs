@@ -43,6 +43,22 @@ namespace Tracks.Tests
         }
 
         [Fact]
+        public void APartialZipFromAFailedDownloadIsReplacedAndACorruptPackageLeavesDoneFalse()
+        {
+            RepositoryVersion version = web.AddRepositoryVersion();
+            web.AddPackage(version);
+            RepositoryVersion broken = web.AddRepositoryVersion();
+            File.WriteAllText(web.AddPackage(broken), "not a zip");
+            string unpacked = Path.Combine(new DirectoryInfo(Directory.GetCurrentDirectory()).Parent.Parent.FullName, "JobExecutables\\", version.RepositoryType.Name);
+            Directory.CreateDirectory(unpacked);
+            File.WriteAllText(unpacked + ".zip", "partial");
+
+            Assert.True(new GetActualDll(version.RepositoryType.Name, "v.vers", web.BaseUrl).done);
+            Assert.True(File.Exists(Path.Combine(unpacked, "Job.dll")));
+            Assert.False(new GetActualDll(broken.RepositoryType.Name, "v.vers", web.BaseUrl).done);
+        }
+
+        [Fact]
         public void AnUnknownRepositoryTypeLeavesDoneFalse()
         {
             var getActualDll = new GetActualDll("unknown" + Guid.NewGuid().ToString("N"), "v1.vers", web.BaseUrl);

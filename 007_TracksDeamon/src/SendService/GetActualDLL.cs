@@ -203,14 +203,15 @@ namespace TracksDeamon.SendService
                  File.SetAttributes(filePath, FileAttributes.Normal);
             }
 
-            FileStream fileStream = new FileStream(filePath,
-                  FileMode.Append, FileAccess.Write);
-
-            await DownloadPackageAsync(packagePath,
+            using (FileStream fileStream = new FileStream(filePath,
+                  FileMode.Create, FileAccess.Write))
+            {
+                await DownloadPackageAsync(packagePath,
                   fileStream, progress, cancellationToken, nameOfrepositar);
 
                   await fileStream.FlushAsync();
                   fileStream.Close();  
+            }
 
             string extractPath = Path.Combine(directoryRepositary, nameOfrepositar);
             foreach (var file in Directory.GetFiles(extractPath, "*.dll").Where(item => item.EndsWith(".dll")))
@@ -219,12 +220,13 @@ namespace TracksDeamon.SendService
             }
             try
             {   
-                System.IO.Compression.ZipFile.ExtractToDirectory(filePath, extractPath);
+                System.IO.Compression.ZipFile.ExtractToDirectory(filePath, extractPath, true);
             }
             catch (Exception e)
             {
                 SimpleLog.Log(e, true, 0);
                 Debug.WriteLine("DEBUG: Decompresion error"+e);
+                throw;
             }
            
             // Example of content disposition 'attachment; filename="dummy.zip"'
