@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using Newtonsoft.Json.Linq;
 using Tracks.Web.Balancer.Lib.Models;
 using VDS.RDF;
 using Xunit;
@@ -69,10 +70,14 @@ namespace Tracks.Tests
             int jobExecutionId = web.FirstJobExecutionId(repository);
 
             Assert.Equal(HttpStatusCode.OK, web.PostGraphFromDeamon(jobExecutionId, "git:author", "stack:undescribed"));
+            string uriObjectThenLiteral = "{'triples':{'$values':[{'s':{'uri':'http://example.org/commit/2'},'p':{'value':'git:author'},'o':{'uri':'http://example.org/x'}},"
+                + "{'s':{'uri':'http://example.org/commit/3'},'p':{'value':'git:author'},'o':{'value':'Carol'}}]}}";
+            Assert.Equal(HttpStatusCode.OK, web.PostJson("/api/triplestore/rdf/PostGraphFromDeamon?jobExecutionsId=" + jobExecutionId, JObject.Parse(uriObjectThenLiteral)).StatusCode);
 
             IGraph graph = web.Graph(TracksWebFixture.GraphUri(repository));
             Assert.Contains(graph.Triples, t => t.Predicate.ToString() == Git + "author");
             Assert.DoesNotContain(graph.Triples, t => t.Predicate.ToString().EndsWith("#undescribed"));
+            Assert.Contains(graph.Triples, t => t.Object is ILiteralNode literal && literal.Value == "Carol");
         }
 
         [Fact]

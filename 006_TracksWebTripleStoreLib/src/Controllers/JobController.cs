@@ -22,7 +22,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
         public IActionResult CreateJob(JobBaseData jobData)
         {
             var storageConnector = storageFactoy.CreateConnector();
-            if (jobData == null || JobHelper.JobExists(storageConnector, jobData.JobUri))
+            if (jobData == null || !System.Uri.IsWellFormedUriString(jobData.JobUri, System.UriKind.Absolute) || JobHelper.JobExists(storageConnector, jobData.JobUri))
             {
                 return BadRequest();
             }

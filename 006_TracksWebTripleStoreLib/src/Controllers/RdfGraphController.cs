@@ -64,6 +64,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
                     graphName = graphName.Replace(" ", "-");
                     storageConnector.DeleteGraph("http://localhost:3030/Tracks/data/" + graphName);
                 }
+                return true;
             }
             catch (Exception e)
             {
@@ -82,6 +83,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
                 string graphName = balancerDbContext.Project.First(p => p.ProjectId == repo.ProjectId).Name + "_" + repo.Name;
                 graphName = graphName.Replace(" ", "-");
                 storageConnector.DeleteGraph("http://localhost:3030/Tracks/data/" + graphName);
+                return true;
             }
             catch (Exception e)
             {
@@ -144,13 +146,13 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
 
                 if (s == null || p == null)
                 {
-                    break;
+                    continue;
                 }
 
 
                 if (o == null)
                 {
-                    break;
+                    continue;
                 }
 
                 TripleData tripleData = new TripleData();

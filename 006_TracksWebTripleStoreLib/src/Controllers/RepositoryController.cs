@@ -21,7 +21,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
         public IActionResult CreateRepository(RepositoryBaseData repositoryData)
         {
             var storageConnector = storageFactoy.CreateConnector();
-            if (repositoryData == null || RepositoryHelper.RepositoryExists(storageConnector, repositoryData.RepositoryUri))
+            if (repositoryData == null || !System.Uri.IsWellFormedUriString(repositoryData.RepositoryUri, System.UriKind.Absolute) || RepositoryHelper.RepositoryExists(storageConnector, repositoryData.RepositoryUri))
             {
                 return BadRequest();
             }

@@ -24,7 +24,7 @@ namespace Tracks.Web.TripleStore.Lib.Controllers
         public IActionResult CreateTriple(TripleData triple)
         {
             var storageConnector = storageFactoy.CreateConnector();
-            if (triple == null)
+            if (triple == null || triple.ObjectValues.Count > triple.PredicateValues.Count)
             {
                 return BadRequest();
             }
