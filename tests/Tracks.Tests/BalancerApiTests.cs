@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
 using Tracks.Web.Balancer.Lib.Models;
 using Xunit;
@@ -63,6 +64,10 @@ namespace Tracks.Tests
             Assert.Equal(repository.Project.Name, (string)sender["projectName"]);
             Assert.Equal("main", (string)sender["dictionary"]["branch"][0]);
             Assert.Equal(new DateTime(2020, 1, 1), (DateTime)sender["dictionary"]["ForDate"][0]);
+
+            Repository unconvertible = web.AddRepository(2);
+            web.Db(db => { db.ConfigValue.Include(c => c.ConfigItem.ConfigItemType).Single(c => c.RepositoryId == unconvertible.RepositoryId).ConfigItem.ConfigItemType.DataType = "System.Int32"; return db.SaveChanges(); });
+            Assert.Equal(HttpStatusCode.InternalServerError, web.PostJson(Api + "FindJob", new { actualClientID = clientId, projectID = unconvertible.ProjectId }).StatusCode);
         }
 
         [Fact]

@@ -92,7 +92,7 @@ namespace Tracks.Web.Balancer.Lib.Controllers
                     catch (DbUpdateException ex)
                     {
                         Request.HttpContext.Session.Set("Message", System.Text.Encoding.ASCII.GetBytes("Request failed"));
-                        return 0;
+                        return -1;
                     }
 
                     return balancerDbContext.Client.Single(c => c.ClientId == client.ClientId).ClientId;
@@ -185,6 +185,7 @@ namespace Tracks.Web.Balancer.Lib.Controllers
             }
             catch (Exception e)
             {
+                throw;
             }
             return null;
         }
@@ -361,6 +362,10 @@ namespace Tracks.Web.Balancer.Lib.Controllers
                 return BadRequest("ERROR: Name of repositar is invalid");
             }
             var localFilePath = getActualZipFile(path);
+            if (localFilePath.Equals(""))
+            {
+                return NotFound("ERROR: Job executable package was not found");
+            }
             var fileBytes = System.IO.File.ReadAllBytes(localFilePath);
             return File(fileBytes, "application/octet-stream", Path.GetFileNameWithoutExtension(localFilePath));
         }
@@ -384,9 +389,9 @@ namespace Tracks.Web.Balancer.Lib.Controllers
         public void saveClientLogToDb(int clientId, [FromBody] String text)
         {
             logger.LogInformation("save client log to db");
-            Byte[] log = Encoding.ASCII.GetBytes(text);
+            Byte[] log = Encoding.UTF8.GetBytes(text);
             Directory.CreateDirectory(hostingEnvironment.ContentRootPath + "/ClientLogs");
-            var now = DateTime.Now.ToString("dd_MM_yyyy_HH-mm-ss");
+            var now = DateTime.Now.ToString("dd_MM_yyyy_HH-mm-ss-fff");
             var fileName = "crashLog_id=" + clientId + "=_" + now;
             var logPath = hostingEnvironment.ContentRootPath + "/ClientLogs/" + fileName;
             var pathToDir = hostingEnvironment.ContentRootPath + "/ClientLogs";
@@ -404,7 +409,7 @@ namespace Tracks.Web.Balancer.Lib.Controllers
 
             var client = new ClientCrash();
             client.ClientId = clientId;
-            client.Date = DateTime.ParseExact(now, "dd_MM_yyyy_HH-mm-ss", CultureInfo.InvariantCulture);
+            client.Date = DateTime.ParseExact(now, "dd_MM_yyyy_HH-mm-ss-fff", CultureInfo.InvariantCulture);
             client.LogPath = pathToDir;
             client.LogName = fileName;
             balancerDbContext.Add(client);
@@ -415,7 +420,8 @@ namespace Tracks.Web.Balancer.Lib.Controllers
             {
                 logger.LogInformation(e.StackTrace);
                 logger.LogInformation("INNER EXCEPTION");
-                logger.LogInformation(e.InnerException.StackTrace);
+                logger.LogInformation(e.InnerException?.StackTrace);
+                throw;
             }
         }
         [HttpPost]

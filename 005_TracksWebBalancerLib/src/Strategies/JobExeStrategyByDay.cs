@@ -94,10 +94,10 @@ namespace Tracks.Web.Balancer.Lib.Strategies
                 }
                 catch (Exception)
                 {
-                    // Any failure, including an id that is not found, rolls back and returns
-                    // without signalling the caller.
+                    // Any failure, including an id that is not found, rolls back and is thrown
+                    // on to the caller.
                     transaction.Rollback();
-                    return ;
+                    throw;
                 }
             }
 
