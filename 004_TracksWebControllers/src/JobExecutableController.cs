@@ -9,6 +9,7 @@ using System.Text;
 
 namespace Tracks.Web.Controllers
 {
+    [AutoValidateAntiforgeryToken]
     public class JobExecutableController : Controller
     {
         //Contains the database context for balancer entities
@@ -42,6 +43,7 @@ namespace Tracks.Web.Controllers
         /// </summary>
         /// <param name="jobExecutableId"></param>
         /// <returns></returns>
+        [HttpPost]
         public ActionResult FormRemoveJobExecutable(int jobExecutableId)
         {
             //string used to find the path to the jobExecutable that is going to be deleted

@@ -12,6 +12,7 @@ using Tracks.Web.TripleStore.Lib.StorageHelpers;
               
 namespace Tracks.Web.Controllers
 {
+    [AutoValidateAntiforgeryToken]
     public class ProjectController : Controller
     {
         BalancerDbContext balancerDbContext;
@@ -368,7 +369,7 @@ namespace Tracks.Web.Controllers
 
                                     foreach (int key in dic.Keys)
                                     {
-                                        List<ConfigValue> configValue = balancerDbContext.ConfigValue.Include(c => c.ConfigItem.ConfigItemType).Where(c => c.ConfigValueId == key).ToList();
+                                        List<ConfigValue> configValue = balancerDbContext.ConfigValue.Include(c => c.ConfigItem.ConfigItemType).Where(c => c.ConfigValueId == key && c.RepositoryId == repositoryId).ToList();
                                         Convert.ChangeType(dic[key], Type.GetType(configValue.First().ConfigItem.ConfigItemType.DataType));
                                         configValue.First().Value = dic[key];
                                         balancerDbContext.SaveChanges();
@@ -406,6 +407,7 @@ namespace Tracks.Web.Controllers
         /// <summary>
         /// Slouzi k predani dat z formulare pro prejmenovani daneho projektu.
         /// </summary>
+        [HttpPost]
         public ActionResult FormRenameProject(string newProjectName, int projectId)
         {
             Project project = balancerDbContext.Project.SingleOrDefault(b => b.ProjectId == projectId);
@@ -435,6 +437,7 @@ namespace Tracks.Web.Controllers
         /// <summary>
         /// Slouzi k predani dat z formulare pro pridani daneho projektu.
         /// </summary>
+        [HttpPost]
         public ActionResult FormAddProject(string projectName)
         {
             Project project = new Project();
@@ -457,6 +460,7 @@ namespace Tracks.Web.Controllers
         /// <summary>
         /// Slouzi k predani dat z formulare pro smazani daneho projektu.
         /// </summary>
+        [HttpPost]
         public ActionResult FormRemoveProject(int projectId)
         {
             Project project = new Project();
@@ -480,11 +484,17 @@ namespace Tracks.Web.Controllers
         /// </summary>
         /// <param name="projectId"></param>
         /// <returns></returns>
+        [HttpPost]
         public ActionResult FormRemoveProjectWithJenna(int projectId)
         {
             try
             {
-                Project project = balancerDbContext.Project.First(p => p.ProjectId == projectId);
+                Project project = balancerDbContext.Project.FirstOrDefault(p => p.ProjectId == projectId);
+                if (project == null)
+                {
+                    HttpContext.Session.Set("Message", System.Text.Encoding.ASCII.GetBytes("Select valid project"));
+                    return RedirectToAction("ManageProjects", "Project");
+                }
 
                 new RdfGraphController(storageFactory, balancerDbContext).DeleteProjectFromJena(project);
 
@@ -503,9 +513,15 @@ namespace Tracks.Web.Controllers
         /// <summary>
         /// Slouzi k predani dat z formulare pro smazani daneho repozitare.
         /// </summary>
+        [HttpPost]
         public ActionResult FormRemoveRepository(int repositoryId)
         {
             Repository repository = balancerDbContext.Repository.SingleOrDefault(b => b.RepositoryId == repositoryId);
+            if (repository == null)
+            {
+                HttpContext.Session.Set("Message", System.Text.Encoding.ASCII.GetBytes("Select valid repository"));
+                return RedirectToAction("ManageProjects", "Project");
+            }
             int projectId = repository.ProjectId;
 
 
@@ -534,9 +550,15 @@ namespace Tracks.Web.Controllers
         /// </summary>
         /// <param name="repositoryId"></param>
         /// <returns></returns>
+        [HttpPost]
         public ActionResult FormRemoveRepositoryWithJenna(int repositoryId)
         {
             Repository repository = balancerDbContext.Repository.SingleOrDefault(b => b.RepositoryId == repositoryId);
+            if (repository == null)
+            {
+                HttpContext.Session.Set("Message", System.Text.Encoding.ASCII.GetBytes("Select valid repository"));
+                return RedirectToAction("ManageProjects", "Project");
+            }
             int projectId = repository.ProjectId;
 
             balancerDbContext.Remove(repository);
@@ -566,6 +588,7 @@ namespace Tracks.Web.Controllers
         /// <summary>
         /// Slouzi k predani dat z formulare pro nastartovani daneho projektu.
         /// </summary>
+        [HttpPost]
         public ActionResult FormStartProject(int projectId)
         {
             using (var transaction = balancerDbContext.Database.BeginTransaction())
@@ -630,6 +653,7 @@ namespace Tracks.Web.Controllers
         /// <summary>
         /// Slouzi k predani dat z formulare pro ukonceni daneho projektu.
         /// </summary>
+        [HttpPost]
         public ActionResult FormEndProject(int projectId)
         {
             if (balancerDbContext.Repository.Where(r => r.ProjectId == projectId).ToList().Count > 0)

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using Tracks.Web.Balancer.Lib.Models;
 using Xunit;
 
@@ -35,9 +36,13 @@ namespace Tracks.Tests
             return WebUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
         }
 
+        /// <summary>
+        /// Posts a form as the pages do, with the antiforgery token of a page this browser got.
+        /// </summary>
         private string Post(string path, params (string, string)[] fields)
         {
-            var content = new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)));
+            string token = Regex.Match(Get("/Project/AddProject"), "__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            var content = new FormUrlEncodedContent(fields.Append(("__RequestVerificationToken", token)).Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)));
             HttpResponseMessage response = browser.PostAsync(web.BaseUrl + path, content).Result;
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             return WebUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
@@ -94,8 +99,12 @@ namespace Tracks.Tests
             Assert.Equal(HttpStatusCode.OK, web.PostGraphFromDeamon(web.FirstJobExecutionId(withGraph), "git:author"));
             Assert.NotEqual(0, web.Graph(TracksWebFixture.GraphUri(withGraph)).Triples.Count);
 
-            Assert.Contains("Projet was deleted", Get("/Project/FormRemoveProject?projectId=" + plain.ProjectId));
-            Assert.Contains("Projet was deleted", Get("/Project/FormRemoveProjectWithJenna?projectId=" + withGraph.ProjectId));
+            Assert.NotEqual(HttpStatusCode.OK, browser.GetAsync(web.BaseUrl + "/Project/FormRemoveProject?projectId=" + plain.ProjectId).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, browser.PostAsync(web.BaseUrl + "/Project/FormRemoveProject?projectId=" + plain.ProjectId, null).Result.StatusCode);
+            Assert.NotNull(Project(plain.ProjectId));
+            Assert.Contains("Projet was deleted", Post("/Project/FormRemoveProject", ("projectId", plain.ProjectId.ToString())));
+            Assert.Contains("Projet was deleted", Post("/Project/FormRemoveProjectWithJenna", ("projectId", withGraph.ProjectId.ToString())));
+            Assert.Contains("Select valid project", Post("/Project/FormRemoveProjectWithJenna", ("projectId", withGraph.ProjectId.ToString())));
 
             Assert.Null(Project(plain.ProjectId));
             Assert.Null(Project(withGraph.ProjectId));
@@ -156,6 +165,11 @@ namespace Tracks.Tests
             Assert.Equal(("updated " + fresh.RepositoryId, 20, 5), (updated.Name, updated.MaxIntervalSize, updated.IntervalStep));
             Assert.Equal("release", web.Db(db => db.ConfigValue.Single(c => c.ConfigValueId == configValueId).Value));
             Assert.Equal(started.Name, web.Db(db => db.Repository.Single(r => r.RepositoryId == started.RepositoryId).Name));
+
+            int otherConfigValueId = web.Db(db => db.ConfigValue.Single(c => c.RepositoryId == started.RepositoryId).ConfigValueId);
+            Get("/Project/UpdateRepository?repositoryId=" + fresh.RepositoryId);
+            Post("/Project/FormUpdateRepository", ("newRepositoryName", "updated " + fresh.RepositoryId), ("maxIntervalSize", "20"), ("intervalStep", "5"), (otherConfigValueId.ToString(), "overwritten"));
+            Assert.Equal("main", web.Db(db => db.ConfigValue.Single(c => c.ConfigValueId == otherConfigValueId).Value));
         }
 
         [Fact]
@@ -165,8 +179,10 @@ namespace Tracks.Tests
             Repository withGraph = web.AddRepository(2);
             web.PostGraphFromDeamon(web.FirstJobExecutionId(withGraph), "git:author");
 
-            Assert.Contains("Repository was deleted. Project was closed.", Get("/Project/FormRemoveRepository?repositoryId=" + plain.RepositoryId));
-            Assert.Contains("Repository was deleted. Project was closed.", Get("/Project/FormRemoveRepositoryWithJenna?repositoryId=" + withGraph.RepositoryId));
+            Assert.Contains("Repository was deleted. Project was closed.", Post("/Project/FormRemoveRepository", ("repositoryId", plain.RepositoryId.ToString())));
+            Assert.Contains("Repository was deleted. Project was closed.", Post("/Project/FormRemoveRepositoryWithJenna", ("repositoryId", withGraph.RepositoryId.ToString())));
+            Assert.Contains("Select valid repository", Post("/Project/FormRemoveRepository", ("repositoryId", plain.RepositoryId.ToString())));
+            Assert.Contains("Select valid repository", Post("/Project/FormRemoveRepositoryWithJenna", ("repositoryId", withGraph.RepositoryId.ToString())));
 
             Assert.Equal(4, Project(plain.ProjectId).ProjectStateId);
             Assert.Equal(0, JobExecutionCount(plain.RepositoryId));
@@ -180,8 +196,8 @@ namespace Tracks.Tests
             Post("/Project/FormAddProject", ("projectName", "empty project"));
             int emptyProjectId = web.Db(db => db.Project.Single(p => p.Name == "empty project").ProjectId);
 
-            Assert.Contains("Project was started", Get("/Project/FormStartProject?projectId=" + repository.ProjectId));
-            Assert.Contains("Project dont have repositories", Get("/Project/FormStartProject?projectId=" + emptyProjectId));
+            Assert.Contains("Project was started", Post("/Project/FormStartProject", ("projectId", repository.ProjectId.ToString())));
+            Assert.Contains("Project dont have repositories", Post("/Project/FormStartProject", ("projectId", emptyProjectId.ToString())));
 
             Assert.Equal(2, Project(repository.ProjectId).ProjectStateId);
             Assert.Equal(2 * ((DateTime.Today - new DateTime(2008, 9, 16)).Days + 1), JobExecutionCount(repository.RepositoryId));
@@ -193,7 +209,7 @@ namespace Tracks.Tests
         {
             Repository repository = web.AddRepository(2);
 
-            Assert.Contains("Project was closed", Get("/Project/FormEndProject?projectId=" + repository.ProjectId));
+            Assert.Contains("Project was closed", Post("/Project/FormEndProject", ("projectId", repository.ProjectId.ToString())));
 
             Assert.Equal(4, Project(repository.ProjectId).ProjectStateId);
         }
@@ -213,7 +229,7 @@ namespace Tracks.Tests
             File.WriteAllText(zip, "package");
             Assert.Contains("<td>" + jobExecutable.JobExecutableVersion + "</td>", Get("/JobExecutable/ManageJobExecutables"));
 
-            Assert.Contains("JobExecutable was deleted", Get("/JobExecutable/FormRemoveJobExecutable?jobExecutableId=" + jobExecutable.JobExecutableId));
+            Assert.Contains("JobExecutable was deleted", Post("/JobExecutable/FormRemoveJobExecutable", ("jobExecutableId", jobExecutable.JobExecutableId.ToString())));
 
             Assert.False(File.Exists(zip));
             Assert.Equal(0, web.Db(db => db.JobExecutable.Count(j => j.JobExecutableId == jobExecutable.JobExecutableId)));
