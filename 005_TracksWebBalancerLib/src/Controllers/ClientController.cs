@@ -364,7 +364,7 @@ namespace Tracks.Web.Balancer.Lib.Controllers
             var localFilePath = getActualZipFile(path);
             if (localFilePath.Equals(""))
             {
-                return NotFound("ERROR: Job executable package was not found");
+                return NotFound();
             }
             var fileBytes = System.IO.File.ReadAllBytes(localFilePath);
             return File(fileBytes, "application/octet-stream", Path.GetFileNameWithoutExtension(localFilePath));
