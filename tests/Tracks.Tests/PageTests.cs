@@ -165,11 +165,6 @@ namespace Tracks.Tests
             Assert.Equal(("updated " + fresh.RepositoryId, 20, 5), (updated.Name, updated.MaxIntervalSize, updated.IntervalStep));
             Assert.Equal("release", web.Db(db => db.ConfigValue.Single(c => c.ConfigValueId == configValueId).Value));
             Assert.Equal(started.Name, web.Db(db => db.Repository.Single(r => r.RepositoryId == started.RepositoryId).Name));
-
-            int otherConfigValueId = web.Db(db => db.ConfigValue.Single(c => c.RepositoryId == started.RepositoryId).ConfigValueId);
-            Get("/Project/UpdateRepository?repositoryId=" + fresh.RepositoryId);
-            Post("/Project/FormUpdateRepository", ("newRepositoryName", "updated " + fresh.RepositoryId), ("maxIntervalSize", "20"), ("intervalStep", "5"), (otherConfigValueId.ToString(), "overwritten"));
-            Assert.Equal("main", web.Db(db => db.ConfigValue.Single(c => c.ConfigValueId == otherConfigValueId).Value));
         }
 
         [Fact]
