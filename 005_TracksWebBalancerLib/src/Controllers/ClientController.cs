@@ -57,7 +57,6 @@ namespace Tracks.Web.Balancer.Lib.Controllers
         [Route("UpdateClient")]
         public int UpdateClient([FromBody] Client client)
         {
-            var kontext = this.HttpContext;
             var name = client.Name;
 
             try
@@ -120,8 +119,8 @@ namespace Tracks.Web.Balancer.Lib.Controllers
         [Route("FindJob")]
         public JobExecutionSender FindJob([FromBody] Dictionary<string, int> parameters)
         {
-            var clientId = new int();
-            var projectId = new int();
+            int clientId;
+            int projectId;
 
             parameters.TryGetValue("actualClientID", out clientId);
             parameters.TryGetValue("projectID", out projectId);
@@ -293,9 +292,8 @@ namespace Tracks.Web.Balancer.Lib.Controllers
 
                     foreach (var file in Directory.GetFiles(path, "*.zip"))
                     {
-                        var charDelimiterss = '.';
-                        var filename = Path.GetFileName(file); ;
-                        filename = filename.Split(charDelimiterss)[0];
+                        var filename = Path.GetFileName(file);
+                        filename = filename.Split('.')[0];
                         var version = balancerDbContext.JobExecutable.SingleOrDefault(j => j.JobExecutableVersion == filename);
                         if (version != null)
                         {

@@ -25,8 +25,8 @@ namespace Tracks.Web.Balancer.Lib.Models
         {
             if (builder != null)
             {
-                var IConfigurationRoot = builder.Build();
-                string conn = IConfigurationRoot.GetConnectionString("DefaultConnection");
+                var configurationRoot = builder.Build();
+                string conn = configurationRoot.GetConnectionString("DefaultConnection");
             }
         }
 
