@@ -115,7 +115,6 @@ namespace TracksDeamon.SendService
         /// <returns></returns>
         private string findRepositaryDirectory()
         {
-            string path = "";
             //searching the direcotry JobExecutables
             DirectoryInfo actuladir = new DirectoryInfo(Directory.GetCurrentDirectory());
             DirectoryInfo parentInfo = actuladir.Parent.Parent;
@@ -127,8 +126,7 @@ namespace TracksDeamon.SendService
                 Directory.CreateDirectory(repositaryPath);
             }
             
-            path = repositaryPath;
-            return path;
+            return repositaryPath;
         }
 
         //function that searches in the directory JobExecutables for a directory with name specific name with nameOfrepositar
@@ -166,8 +164,7 @@ namespace TracksDeamon.SendService
 
                     foreach (string dll in path) Debug.WriteLine(Path.GetFileName(dll));
 
-                    string[] check = null;
-                    check = Directory.GetFiles(repositartDirectory, balancerVersionDll);
+                    string[] check = Directory.GetFiles(repositartDirectory, balancerVersionDll);
                     if (check.Length == 0) return null;
                 }
                 return path;
@@ -189,7 +186,6 @@ namespace TracksDeamon.SendService
 
             string filePath = directoryRepositary;
             filePath = Path.Combine(filePath, nameOfrepositar + ".zip");
-            string directory = Path.GetDirectoryName(filePath);
             System.IO.Directory.CreateDirectory(Path.Combine(directoryRepositary, nameOfrepositar));
 
             var cancellationToken = new CancellationToken();
